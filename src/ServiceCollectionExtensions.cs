@@ -19,6 +19,7 @@ public static class ServiceCollectionExtensions
 
         // One instance serves the whole app, so configuration changes after startup are not seen.
         services.AddSingleton(typeof(AuthenticationSettings), authenticationSettings);
+        services.AddHttpContextAccessor();
         services.AddScoped<ISignInManager, SignInManager>();
 
         services.AddAuthentication(options =>

@@ -1,0 +1,6 @@
+namespace GALREVAN.Identity.Models
+{
+    public class OtpBaseRequestModel
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace GALREVAN.Identity.Models
+{
+    public class UserPrivilegeResultModel
+    {
+        public IList<string> Roles { get; set; } = [];
+    }
+}
