@@ -4,9 +4,7 @@ namespace GALREVAN.Framework.ApiUtils.Responses
     public class Response
     {
         public bool IsSuccess { get; set; }
-
         public string? Message { get; set; }
-
         public object? Data { get; set; }
     }
 }
