@@ -42,7 +42,7 @@ public class SignInManagerTests
         return services.BuildServiceProvider();
     }
 
-    // A scope and HttpContext a request, as a web host gives; synchronous, so the accessor stays set.
+    // A scope and HttpContext for each request, as a web host gives them; synchronous, so the accessor stays set.
     static (ISignInManager, HttpContext) NewRequest(IServiceProvider provider)
     {
         var services = provider.CreateScope().ServiceProvider;
