@@ -12,7 +12,7 @@ namespace GALREVAN.Identity.Authentication.Configs
 
         public string ApplicationScheme { get; set; } = GalrevanIdentityConstants.ApplicationScheme;
 
-        public string ExternalScheme { get; set; } = "Galrevan.ExternalScheme";
+        public string ExternalScheme { get; set; } = GalrevanIdentityConstants.ExternalScheme;
 
         /// <summary>
         /// Stays null when configuration gives no OtpSetting section.
